@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using CellularMeter.Engine.Charts;
+using SharedCore.Devices;
+using SharedCore.Information;
+using CellularMeter.Engine;
+using SharedCore.Devices.Modes;
+
+namespace CellularMeter.Views.Screens
+{
+	/// <summary>
+	/// Логика взаимодействия для EasyScanGraphicsControl.xaml
+	/// </summary>
+	public partial class EasyScanGraphicsControl : UserControl
+	{
+        SIM5320 CurrentModem;
+
+        /// <summary>
+        /// The last scan result is kept in statics, stored before reordering.
+        /// </summary>
+        public static int data1 = 0, data2 = 0;
+        public static List<EScanData> data3 = null;
+        List<ChannelGroup> Operators; 
+        public EasyScanGraphicsControl(SIM5320 CurrentModem, List<ChannelGroup> operators)
+		{
+            this.CurrentModem = CurrentModem;
+            this.Operators = operators;
+			this.InitializeComponent();
+            cmContainer.Content = new ChannelsMeter(CurrentModem, operators, true);
+            CurrentModem.EScanDataArrived += new SIM5320.ModemEventHandler<int, int, List<EScanData>>(CurrentModem_EScanDataArrived);
+            this.Loaded +=new RoutedEventHandler(ScanBandControl_Loaded);
+            // The spinner stays on until the first result is drawn.
+            MainView.Instance.LoadingStatus(true);
+        }
+
+        void ScanBandControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            // Switches mode only when needed. If easy scan is already running, the last result
+            // stored by EasyScanControl is drawn at once.
+            if (!(CurrentModem.CurrentMode is EasyScanMode))
+            {
+                CurrentModem.SwitchMode(SIM5320.Modes.EasyScanMode);
+            }
+            else
+            {
+                if (EasyScanControl.data3 != null)
+                    CurrentModem_EScanDataArrived(EasyScanControl.data1, EasyScanControl.data2, EasyScanControl.data3);
+            }
+       }
+
+       
+        void CurrentModem_EScanDataArrived(int data1, int data2, List<EScanData> data3)
+        {
+            EasyScanGraphicsControl.data1 = data1;
+            EasyScanGraphicsControl.data2 = data2;
+            EasyScanGraphicsControl.data3 = data3;
+            // Arfcn values 975–1024 come first, then 1–124, each ascending. Other channels are
+            // dropped, and a non-numeric Arfcn makes Parse throw. Example: 1, 975, 124 become 975,
+            // 1, 124.
+            if (CurrentModem.CurrentNetworkMode == SIM5320.NetworkMode.Gsm)
+            {
+                List<EScanData> data = new List<EScanData>();
+                data.AddRange(data3.Where(w => Int32.Parse(w.Arfcn) >= 975 && Int32.Parse(w.Arfcn) <= 1024).OrderBy(w => Int32.Parse(w.Arfcn)));
+                data.AddRange(data3.Where(w => Int32.Parse(w.Arfcn) >= 1 && Int32.Parse(w.Arfcn) <= 124).OrderBy(w => Int32.Parse(w.Arfcn)));
+                data3 = data;
+            }
+            else  if (CurrentModem.CurrentNetworkMode == SIM5320.NetworkMode.Umts)
+            {
+                // Other network modes keep the order as received.
+                data3 = data3.OrderBy(w=>Int32.Parse(w.Arfcn)).ToList();
+            }
+            
+
+            // Drawing goes through the Dispatcher, while saving runs on the calling thread.
+            this.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                (cmContainer.Content as ChannelsMeter).UpdateChannelsEscan(data3);
+                MainView.Instance.LoadingStatus(false);
+            }));
+
+            DataCollector.Instance.SaveEScan(data3);
+        }
+    }
+}
