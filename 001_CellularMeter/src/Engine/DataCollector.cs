@@ -21,7 +21,11 @@ namespace CellularMeter.Engine
             DateTime now = DateTime.Now;
             // The file is named after the start time down to the minute, e.g. 5_3_2014 9_7.txt.
             this.textWriter = new StreamWriter(
-                string.Concat(new object[] { now.Day, "_", now.Month, "_", now.Year, " ", now.Hour, "_", now.Minute, ".txt" }));
+                string.Concat(new object[] { now.Day, "_", now.Month, "_", now.Year, " ", now.Hour, "_", now.Minute, ".txt" }))
+            {
+                // The program ends through Environment.Exit, so every line is written through.
+                AutoFlush = true
+            };
         }
 
         /// <summary>

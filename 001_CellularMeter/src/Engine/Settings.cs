@@ -1,4 +1,4 @@
-using SharedCore.Devices.SIM5320;
+using static SharedCore.Devices.SIM5320;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -258,7 +258,7 @@ namespace CellularMeter.Engine
                 Settings.Current = new Settings()
                 {
                     ConfigVersion = 1,
-                    Mode = NetworkMode.GSM,
+                    Mode = NetworkMode.EGSM900,
                     BalanceNumber1 = "*100#",
                     BalanceNumber2 = "*100#",
                     BalanceNumber3 = "*100#",

@@ -4,6 +4,7 @@
 //
 // The protocol this replacement expects of the meter, one command or line a row. Every command
 // ends with a line OK or ERROR (or +CME ERROR: ...); the lines before it are its reply.
+//   MC_CONFG                        MC_CONFG  (MainView's search takes this echo as the meter)
 //   MC_M1PW=<0|1>, MC_M2PW=<0|1>   power the modem channels off or on
 //   MC_SIM=<1..6>                   select the SIM slot
 //   AT                              answered with OK once the modem is up

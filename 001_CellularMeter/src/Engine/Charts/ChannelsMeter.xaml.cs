@@ -80,8 +80,8 @@ namespace CellularMeter.Engine.Charts
             {
                 switch (Settings.Current.Mode)
                 {
-                    case SIM5320.NetworkMode.GSM:
-                        // GSM order is 975..1024 first, then 1..124, so the extended band sits
+                    case SIM5320.NetworkMode.EGSM900:
+                        // EGSM900 order is 975..1024 first, then 1..124, so the extended band sits
                         // left of the primary band; UpdateChannels sorts incoming data the same
                         // way.
                         for (int i = 975; i < 1025; i++)
@@ -89,8 +89,8 @@ namespace CellularMeter.Engine.Charts
                         for (int i = 1; i < 125; i++)
                             Channels.Add(new Channel() { arfcn = i.ToString() });
                         break;
-                    case SIM5320.NetworkMode.Auto:
-                        // Auto mode shows channels 512..885 only; other modes build no bars, only
+                    case SIM5320.NetworkMode.DCS1800:
+                        // DCS1800 shows channels 512..885 only; other modes build no bars, only
                         // operator peaks.
                         for (int i = 512; i < 886; i++)
                             Channels.Add(new Channel() { arfcn = i.ToString() });
@@ -161,7 +161,7 @@ namespace CellularMeter.Engine.Charts
         internal void UpdateChannels(List<Channel> _channels)
         {
             List<Channel> channels = new List<Channel>();
-            if (Settings.Current.Mode == SIM5320.NetworkMode.GSM)
+            if (Settings.Current.Mode == SIM5320.NetworkMode.EGSM900)
             {
                 // Only channels in the displayed GSM ranges are kept, each range sorted, so bars
                 // animate left to right.

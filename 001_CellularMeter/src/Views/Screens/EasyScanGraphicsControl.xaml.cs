@@ -43,7 +43,7 @@ namespace CellularMeter.Views.Screens
             // stored by EasyScanControl is drawn at once.
             if (!(CurrentModem.CurrentMode is EasyScanMode))
             {
-                CurrentModem.SwitchMode(SIM5320.Modes.EasyScanMode);
+                CurrentModem.SwitchMode(SIM5320.Modes.EasyScan);
             }
             else
             {
@@ -61,14 +61,14 @@ namespace CellularMeter.Views.Screens
             // Arfcn values 975–1024 come first, then 1–124, each ascending. Other channels are
             // dropped, and a non-numeric Arfcn makes Parse throw. Example: 1, 975, 124 become 975,
             // 1, 124.
-            if (CurrentModem.CurrentNetworkMode == SIM5320.NetworkMode.Gsm)
+            if (CurrentModem.CurrentNetworkMode == SIM5320.NetworkMode.EGSM900)
             {
                 List<EScanData> data = new List<EScanData>();
                 data.AddRange(data3.Where(w => Int32.Parse(w.Arfcn) >= 975 && Int32.Parse(w.Arfcn) <= 1024).OrderBy(w => Int32.Parse(w.Arfcn)));
                 data.AddRange(data3.Where(w => Int32.Parse(w.Arfcn) >= 1 && Int32.Parse(w.Arfcn) <= 124).OrderBy(w => Int32.Parse(w.Arfcn)));
                 data3 = data;
             }
-            else  if (CurrentModem.CurrentNetworkMode == SIM5320.NetworkMode.Umts)
+            else  if (CurrentModem.CurrentNetworkMode == SIM5320.NetworkMode.WcdmaI2100 || CurrentModem.CurrentNetworkMode == SIM5320.NetworkMode.WcdmaVIII900)
             {
                 // Other network modes keep the order as received.
                 data3 = data3.OrderBy(w=>Int32.Parse(w.Arfcn)).ToList();

@@ -36,12 +36,12 @@ namespace CellularMeter.Views.Screens
             CurrentModem.SwitchMode(SIM5320.Modes.netmonitor);
             switch (CurrentModem.CurrentNetworkMode)
             {
-                case SIM5320.NetworkMode.GSM:
-                case SIM5320.NetworkMode.GSM_LTE:
+                case SIM5320.NetworkMode.EGSM900:
+                case SIM5320.NetworkMode.DCS1800:
                     dtgGSM.Visibility = Visibility.Visible;
                     break;
-                case SIM5320.NetworkMode.WCDMA:
-                case SIM5320.NetworkMode.WCDMA_LTE:
+                case SIM5320.NetworkMode.WcdmaI2100:
+                case SIM5320.NetworkMode.WcdmaVIII900:
                     dtgWCDMA.Visibility = Visibility.Visible;
                     break;
             }
@@ -56,7 +56,7 @@ namespace CellularMeter.Views.Screens
                 {
                     using (var stream = new StreamWriter(SaveFileDialog.FileName))
                     {
-                        if (CurrentModem.CurrentNetworkMode == SIM5320.NetworkMode.WCDMA || CurrentModem.CurrentNetworkMode == SIM5320.NetworkMode.WCDMA_LTE)
+                        if (CurrentModem.CurrentNetworkMode == SIM5320.NetworkMode.WcdmaI2100 || CurrentModem.CurrentNetworkMode == SIM5320.NetworkMode.WcdmaVIII900)
                         {
                             stream.WriteLine("Ecio;Freq;PSC;Rscp;SSC;Sttd;TotEcio;Type;WinSize;");
                             if (dtgWCDMA.ItemsSource != null)
@@ -68,7 +68,7 @@ namespace CellularMeter.Views.Screens
                                 }
                             }
                         }
-                        if (CurrentModem.CurrentNetworkMode == SIM5320.NetworkMode.GSM || CurrentModem.CurrentNetworkMode == SIM5320.NetworkMode.GSM_LTE)
+                        if (CurrentModem.CurrentNetworkMode == SIM5320.NetworkMode.EGSM900 || CurrentModem.CurrentNetworkMode == SIM5320.NetworkMode.DCS1800)
                         {
                             stream.WriteLine("ARFCN;BSIC;ID;LAC;MCC;MNC;RXLev;C1;C2");
                             // The exported rows include the serving cell in the first row,
