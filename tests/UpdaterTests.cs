@@ -58,6 +58,23 @@ namespace Tests
         }
 
         [Fact]
+        public void ListedFileMissingOnServer_KeepsOldFileAndVersion_SaysUpdateFailed()
+        {
+            File.WriteAllText(Path.Combine(app, "version"), "1");
+            File.WriteAllText(Path.Combine(app, "CellularMeter.exe"), "old");
+            WriteServerFile("version", "2");
+            WriteServerFile("files", "CellularMeter.exe\r\nversion\r\n");
+            WriteServerFile("updates/version", "2");
+
+            string output = RunUpdater(StartServer());
+
+            Assert.Equal("old", File.ReadAllText(Path.Combine(app, "CellularMeter.exe")));
+            Assert.Equal("1", File.ReadAllText(Path.Combine(app, "version")));
+            Assert.Contains("Не удалось загрузить все файлы обновления!", output);
+            Assert.DoesNotContain("Обновление завершено!", output);
+        }
+
+        [Fact]
         public void SameVersion_SaysUpToDate_DownloadsNothing()
         {
             File.WriteAllText(Path.Combine(app, "version"), "2");

@@ -49,10 +49,20 @@ namespace Updater
                 // Есть апдейты!
 
                 // Качаем список файлов
-                byte[] web_data = w_client.DownloadData("http://updates.example/files/windows/files");
-                MemoryStream ms = new MemoryStream(web_data);
-                TextReader tr = new StreamReader(ms);
-                string contents = tr.ReadToEnd();
+                string contents;
+                try
+                {
+                    byte[] web_data = w_client.DownloadData("http://updates.example/files/windows/files");
+                    MemoryStream ms = new MemoryStream(web_data);
+                    TextReader tr = new StreamReader(ms);
+                    contents = tr.ReadToEnd();
+                }
+                catch
+                {
+                    Console.WriteLine("Не удалось получить список файлов обновления! Проверьте ваше соединение с интернетом или попробуйте позднее.");
+                    Console.ReadKey();
+                    return;
+                }
 
                 string[] files;
                 files = contents.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
@@ -68,6 +78,7 @@ namespace Updater
 
                 Console.WriteLine("Начинаю обновление...");
 
+                bool failed = false;
                 foreach (string file in files)
                 {
                     if (!IsInsideAppFolder(file))
@@ -77,15 +88,27 @@ namespace Updater
                     }
 
                     Console.WriteLine("Обновляю файл " + file);
-                    File.Delete(file);
                     try
                     {
-                        w_client.DownloadFile("http://updates.example/files/windows/updates/" + file, file);
+                        // Старый файл заменяется только скачанным целиком
+                        w_client.DownloadFile("http://updates.example/files/windows/updates/" + file, file + ".download");
+                        File.Delete(file);
+                        File.Move(file + ".download", file);
                     }
                     catch (Exception ex)
                     {
+                        failed = true;
                         Console.WriteLine(ex.Message);
                     }
+                }
+
+                if (failed)
+                {
+                    // Прежняя версия остаётся, чтобы следующая проверка снова предложила обновление
+                    File.WriteAllText("version", local_version.ToString());
+                    Console.WriteLine("Не удалось загрузить все файлы обновления! Проверьте ваше соединение с интернетом или попробуйте позднее.");
+                    Console.ReadKey();
+                    return;
                 }
 
                 Console.WriteLine("Обновление завершено!");
