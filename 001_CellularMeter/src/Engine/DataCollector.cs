@@ -19,13 +19,15 @@ namespace CellularMeter.Engine
         public DataCollector()
         {
             DateTime now = DateTime.Now;
-            // The file is named after the start time down to the minute, e.g. 5_3_2014 9_7.txt.
-            this.textWriter = new StreamWriter(
-                string.Concat(new object[] { now.Day, "_", now.Month, "_", now.Year, " ", now.Hour, "_", now.Minute, ".txt" }))
+            // The file is named after the start time down to the minute, e.g. 5_3_2014 9_7.txt; a
+            // session started in the same minute as the one before adds to its file.
+            // Lines come from a thread each, so the writer is synchronised and writes one line at a time.
+            this.textWriter = TextWriter.Synchronized(new StreamWriter(
+                string.Concat(new object[] { now.Day, "_", now.Month, "_", now.Year, " ", now.Hour, "_", now.Minute, ".txt" }), true)
             {
                 // The program ends through Environment.Exit, so every line is written through.
                 AutoFlush = true
-            };
+            });
         }
 
         /// <summary>

@@ -51,6 +51,7 @@ namespace CellularMeter.Views
                     }
 
                     // Marked handled so the default processing does not minimise a second time.
+                    this.stateBeforeMinimize = this.WindowState;
                     this.WindowState = WindowState.Minimized;
 
                     // используем для перехвата сообщения в базовый класс: 
@@ -58,8 +59,9 @@ namespace CellularMeter.Views
                 }
                 else if (wParam.ToInt32() == SC_RESTORE)
                 {
-                    // The state is restored first, then the border removed again.
-                    this.WindowState = WindowState.Normal;
+                    // The state is restored first, then the border removed again. A window minimised
+                    // from maximised comes back maximised.
+                    this.WindowState = this.WindowState == WindowState.Minimized ? this.stateBeforeMinimize : WindowState.Normal;
                     
                     try
                     {
@@ -90,6 +92,8 @@ namespace CellularMeter.Views
         }
 
         private IntPtr m_hWnd;
+
+        private WindowState stateBeforeMinimize = WindowState.Normal;
 
         private bool isMovingEnabled = true;
 
@@ -170,7 +174,8 @@ namespace CellularMeter.Views
 
             this.rgSize.MouseLeave += (s, e) =>
             {
-                Mouse.OverrideCursor = Cursors.Arrow;
+                // null hands every control its own cursor back.
+                Mouse.OverrideCursor = null;
             };
         }
 

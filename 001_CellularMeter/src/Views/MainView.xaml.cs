@@ -192,9 +192,11 @@ namespace CellularMeter.Views
             {
                 item = new ThreadStart(() =>
                     {
+                        SerialPort port = null;
                         try
                         {
-                            SerialPort port = new SerialPort(portname, 115200) { NewLine = "\r\n" };
+                            // A port that does not answer within the search's 20 s is given up.
+                            port = new SerialPort(portname, 115200) { NewLine = "\r\n", ReadTimeout = 20000 };
 
                             port.Open();
                             port.ReadExisting();
@@ -211,6 +213,11 @@ namespace CellularMeter.Views
                                 port.Close();
                         }
                         catch { }
+                        finally
+                        {
+                            if (port != null)
+                                port.Close();
+                        }
                     });
                 new Thread(item) { IsBackground = true }.Start();
             }

@@ -45,6 +45,8 @@ namespace CellularMeter.Views.Screens
                         Settings.Current.ChannelGroups.Remove(currentControl.Channel);
                         Settings.Save();
                         LoadGroups();
+                        // The removed group can no longer be edited.
+                        currentControl = null;
                     }
                 };
             btnEdit.Click += (s, e) =>

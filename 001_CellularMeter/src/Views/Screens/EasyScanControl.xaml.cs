@@ -33,6 +33,11 @@ namespace CellularMeter.Views.Screens
             InitializeComponent();
             this._CurrentModem = CurrentModem;
             CurrentModem.EScanDataArrived += new SIM5320.ModemEventHandler<int, int, List<EScanData>>(CurrentModem_EScanDataArrived);
+            // Leaving the screen unsubscribes it, so only the screen shown handles the modem's events.
+            this.Unloaded += (s, e) =>
+            {
+                CurrentModem.EScanDataArrived -= CurrentModem_EScanDataArrived;
+            };
             dtgData.Items.Clear();
             this.Loaded += new RoutedEventHandler(EasyScanControl_Loaded);
             MainView.Instance.LoadingStatus(true);

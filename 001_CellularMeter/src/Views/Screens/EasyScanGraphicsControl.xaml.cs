@@ -32,6 +32,11 @@ namespace CellularMeter.Views.Screens
 			this.InitializeComponent();
             cmContainer.Content = new ChannelsMeter(CurrentModem, operators, true);
             CurrentModem.EScanDataArrived += new SIM5320.ModemEventHandler<int, int, List<EScanData>>(CurrentModem_EScanDataArrived);
+            // Leaving the screen unsubscribes it, so only the screen shown handles the modem's events.
+            this.Unloaded += (s, e) =>
+            {
+                CurrentModem.EScanDataArrived -= CurrentModem_EScanDataArrived;
+            };
             this.Loaded +=new RoutedEventHandler(ScanBandControl_Loaded);
             // The spinner stays on until the first result is drawn.
             MainView.Instance.LoadingStatus(true);

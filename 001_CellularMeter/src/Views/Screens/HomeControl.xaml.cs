@@ -32,6 +32,11 @@ namespace CellularMeter.Views.Screens
             }
             this.CurrentModem = CurrentModem;
             CurrentModem.SIMOperatorDetected += new SIM5320.ModemEventHandler<string>(CurrentModem_SIMOperatorDetected);
+            // Leaving the screen unsubscribes it, so only the screen shown handles the modem's events.
+            this.Unloaded += (s, e) =>
+            {
+                CurrentModem.SIMOperatorDetected -= CurrentModem_SIMOperatorDetected;
+            };
             // The combo index is zero-based, but SwitchSimCard is given index + 1. For example,
             // index 2 selects SIM card 3.
             cbxSIM.SelectionChanged += delegate

@@ -30,6 +30,13 @@ namespace CellularMeter.Views.Screens
             CurrentModem.FreeChannelFinded += new SIM5320.ModemEventHandler<int>(CurrentModem_FreeChannelFinded);
             CurrentModem.IsolationResultArrived += new SIM5320.ModemEventHandler<int>(CurrentModem_IsolationResultArrived);
             CurrentModem.IsolationDebugArrived += new SIM5320.ModemEventHandler<string>(CurrentModem_IsolationDebugArrived);
+            // Leaving the screen unsubscribes it, so only the screen shown handles the modem's events.
+            this.Unloaded += (s, e) =>
+            {
+                CurrentModem.FreeChannelFinded -= CurrentModem_FreeChannelFinded;
+                CurrentModem.IsolationResultArrived -= CurrentModem_IsolationResultArrived;
+                CurrentModem.IsolationDebugArrived -= CurrentModem_IsolationDebugArrived;
+            };
 
             // Switching to isolation mode starts the measurement as soon as the control is
             // constructed, not on Loaded. The status message is shown for 60000 ms, which

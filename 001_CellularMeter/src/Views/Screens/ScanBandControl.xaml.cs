@@ -28,6 +28,11 @@ namespace CellularMeter.Views.Screens
             InitializeComponent();
             cmContainer.Content =new ChannelsMeter(CurrentModem, operators, false);
             CurrentModem.NetworkScanDataArrived += new SIM5320.ModemEventHandler<NetworkData>(CurrentModem_NetworkScanDataArrived);
+            // Leaving the screen unsubscribes it, so only the screen shown handles the modem's events.
+            this.Unloaded += (s, e) =>
+            {
+                CurrentModem.NetworkScanDataArrived -= CurrentModem_NetworkScanDataArrived;
+            };
             this.Loaded += new RoutedEventHandler(ScanBandControl_Loaded);
             MainView.Instance.LoadingStatus(true);
         }

@@ -33,6 +33,13 @@ namespace CellularMeter.Views.Screens
             this.CurrentModem.GSMNeighboursArrived += CurrentModem_GSMNeighboursArrived;
             this.CurrentModem.WCDMACellInfoArrived += CurrentModem_WCDMACellInfoArrived;
             this.CurrentModem.GSMServingCellArrived += CurrentModem_GSMServingCellArrived;
+            // Leaving the screen unsubscribes it, so only the screen shown handles the modem's events.
+            this.Unloaded += (s, e) =>
+            {
+                this.CurrentModem.GSMNeighboursArrived -= CurrentModem_GSMNeighboursArrived;
+                this.CurrentModem.WCDMACellInfoArrived -= CurrentModem_WCDMACellInfoArrived;
+                this.CurrentModem.GSMServingCellArrived -= CurrentModem_GSMServingCellArrived;
+            };
             CurrentModem.SwitchMode(SIM5320.Modes.netmonitor);
             switch (CurrentModem.CurrentNetworkMode)
             {
@@ -83,8 +90,8 @@ namespace CellularMeter.Views.Screens
                 }
 
             };
-            // The loading indicator stays on until the first GSM neighbour list has been applied
-            // to the table.
+            // The loading indicator stays on until the first GSM neighbour list or WCDMA cell list
+            // has arrived.
             MainView.Instance.LoadingStatus(true);
         }
         ObservableCollection<GSMNeighbour> GSMneighbours = new ObservableCollection<GSMNeighbour>();
@@ -143,6 +150,7 @@ namespace CellularMeter.Views.Screens
                 {
                     dtgWCDMA.ItemsSource = data1;
                 }
+                MainView.Instance.LoadingStatus(false);
             }));
             DataCollector.Instance.SaveScanWCDMANeighbours(data1);
         }

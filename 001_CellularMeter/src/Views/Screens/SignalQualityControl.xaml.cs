@@ -43,6 +43,12 @@ namespace CellularMeter.Views.Screens
 
             CurrentModem.CSQDataArrived += CurrentModem_CSQDataArrived;
             CurrentModem.CallNoCarrierReceived += CallNoCarrierReceived;
+            // Leaving the screen unsubscribes it, so only the screen shown handles the modem's events.
+            this.Unloaded += (s, e) =>
+            {
+                CurrentModem.CSQDataArrived -= CurrentModem_CSQDataArrived;
+                CurrentModem.CallNoCarrierReceived -= CallNoCarrierReceived;
+            };
             CurrentModem.SwitchMode(SIM5320.Modes.CSQScan);
             MainView.Instance.LoadingStatus(true);
         }
@@ -84,6 +90,9 @@ namespace CellularMeter.Views.Screens
             // CSQ RSSI maps to dBm in 2 dB steps, e.g. 20 gives -73 dBm; rssi_level is a
             // percentage, e.g. 15 gives 50.
             int drssi = Convert.ToInt32(rssi);
+            // 99 means the level is not known, as with no signal, and is shown as 0, the lowest.
+            if (drssi == 99)
+                drssi = 0;
             int rssi_dbm = -113 + (drssi * 2);
             double rssi_level = (drssi * 2) / 0.6;
 

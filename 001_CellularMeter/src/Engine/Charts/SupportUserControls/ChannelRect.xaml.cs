@@ -82,6 +82,9 @@ namespace CellularMeter.Engine.Charts.SupportUserControls
             set
             {
                 this._value = value;
+                // Before Loaded the key frames do not exist yet; the stored value is applied there.
+                if (this.animation == null)
+                    return;
                 // The scale spans 70 dB above -110, so -40 dBm fills the control; stronger values
                 // overflow.
                 double k = this.ActualHeight / 70;
