@@ -1,5 +1,5 @@
 // Replaces the maker's SharedCore library (not to be had); written from its callers in
-// 001_CellularMeter. It drives the meter over its serial tunnel; the meter itself is a device and
+// CellularMeter. It drives the meter over its serial tunnel; the meter itself is a device and
 // is not rebuilt.
 //
 // The protocol this replacement expects of the meter, one command or line a row. Every command

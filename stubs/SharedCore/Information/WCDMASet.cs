@@ -1,5 +1,5 @@
 // Replaces the maker's SharedCore library (not to be had); written from its callers in
-// 001_CellularMeter.
+// CellularMeter.
 namespace SharedCore.Information
 {
     /// <summary>
