@@ -23,7 +23,7 @@ namespace CellularMeter.Engine
             // session started in the same minute as the one before adds to its file.
             // Lines come from a thread each, so the writer is synchronised and writes one line at a time.
             this.textWriter = TextWriter.Synchronized(new StreamWriter(
-                string.Concat(new object[] { now.Day, "_", now.Month, "_", now.Year, " ", now.Hour, "_", now.Minute, ".txt" }), true)
+                now.Day + "_" + now.Month + "_" + now.Year + " " + now.Hour + "_" + now.Minute + ".txt", true)
             {
                 // The program ends through Environment.Exit, so every line is written through.
                 AutoFlush = true
@@ -46,19 +46,7 @@ namespace CellularMeter.Engine
                 try
                 {
                     // Write errors are swallowed, so a failed write loses the line without notice.
-                    this.textWriter.WriteLine(string.Concat(new object[]
-                    {
-                        prefix,
-                        " ",
-                        now.Hour,
-                        ":",
-                        now.Minute,
-                        ":",
-                        now.Second,
-                        " ",
-                        text,
-                        "\r\n"
-                    }));
+                    this.textWriter.WriteLine(prefix + " " + now.Hour + ":" + now.Minute + ":" + now.Second + " " + text + "\r\n");
                 }
                 catch
                 {
@@ -71,7 +59,7 @@ namespace CellularMeter.Engine
         /// </summary>
         public void SaveScanBand(List<Channel> channels)
         {
-            this.SaveBase(string.Concat(new object[] { "#SCANBAND(", Settings.Current.Mode, ")" }), channels,
+            this.SaveBase("#SCANBAND(" + Settings.Current.Mode + ")", channels,
                 new Type[] { typeof(BCCHChannel) });
         }
 

@@ -13,7 +13,6 @@ namespace CellularMeter.Views
         {
             InitializeComponent();
 
-            InitializeComponent();
             this.btnCancel.Click += btnCancel_Click;
             this.btnSave.Click += btnSave_Click;
 

@@ -165,7 +165,7 @@ namespace CellularMeter.Views
             {
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    if (MessageBox.Show(this, "Доступно обновление программы! Обновить?", "Обновление", MessageBoxButton.YesNo, MessageBoxImage.Asterisk, MessageBoxResult.No) == System.Windows.MessageBoxResult.Yes)
+                    if (MessageBox.Show(this, "Доступно обновление программы! Обновить?", "Обновление", MessageBoxButton.YesNo, MessageBoxImage.Asterisk, MessageBoxResult.No) == MessageBoxResult.Yes)
                     {
 
                         // Close triggers the Closing handler, which powers the modem off and
@@ -187,10 +187,9 @@ namespace CellularMeter.Views
             AutoResetEvent deviceFounded = new AutoResetEvent(false);
             string devicePort = "";
             string[] ports = SerialPort.GetPortNames();
-            ThreadStart item;
             foreach (string portname in ports)
             {
-                item = new ThreadStart(() =>
+                new Thread(() =>
                     {
                         SerialPort port = null;
                         try
@@ -202,7 +201,7 @@ namespace CellularMeter.Views
                             port.ReadExisting();
                             port.WriteLine("MC_CONFG");
                             var resp = port.ReadLine();
-                            var resp1 = port.ReadLine();
+                            port.ReadLine();
                             if (resp == "MC_CONFG")
                             {
                                 port.Close();
@@ -218,8 +217,7 @@ namespace CellularMeter.Views
                             if (port != null)
                                 port.Close();
                         }
-                    });
-                new Thread(item) { IsBackground = true }.Start();
+                    }) { IsBackground = true }.Start();
             }
 
             // Waits at most 20 s for the first matching port. A match is never reported if no port

@@ -15,7 +15,7 @@ namespace CellularMeter.Engine.Converters
             StackPanel sp = (StackPanel)parameter;
 
             // An empty panel divides by zero, giving infinity for a double.
-            return (double)(sp.Width / sp.Children.Count);
+            return sp.Width / sp.Children.Count;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

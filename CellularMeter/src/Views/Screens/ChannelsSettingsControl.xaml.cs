@@ -70,20 +70,8 @@ namespace CellularMeter.Views.Screens
             {
                 var control = new ChannelSettingsControl(group);
                 control.MouseLeftButtonUp += new MouseButtonEventHandler(control_MouseLeftButtonUp);
-                control.MouseEnter += new MouseEventHandler(control_MouseEnter);
-                control.MouseLeave += new MouseEventHandler(control_MouseLeave);
                 stkChannels.Children.Add(control);
             }
-        }
-
-        void control_MouseLeave(object sender, MouseEventArgs e)
-        {
-            ChannelSettingsControl ctrl = (ChannelSettingsControl)sender;
-        }
-
-        void control_MouseEnter(object sender, MouseEventArgs e)
-        {
-            ChannelSettingsControl ctrl = (ChannelSettingsControl)sender;
         }
 
         /// <summary>

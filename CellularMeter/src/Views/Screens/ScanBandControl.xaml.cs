@@ -79,21 +79,18 @@ namespace CellularMeter.Views.Screens
                                        // 174 columns in band order. Other modes add no columns.
                                        for (int i = 975; i < 975 + 50; i++)
                                        {
-                                           int j = i;
-                                           column = AddWaterfallSection(channels, grid, column, j);
+                                           column = AddWaterfallSection(channels, grid, column, i);
                                        }
                                        for (int i = 1; i < 125; i++)
                                        {
-                                           int j = i;
-                                           column = AddWaterfallSection(channels, grid, column, j);
+                                           column = AddWaterfallSection(channels, grid, column, i);
                                        }
                                        break;
                                    case SIM5320.NetworkMode.DCS1800:
                                        // DCS1800 row: channels 512 to 885, giving 374 columns.
                                        for (int i = 512; i < 512 + 374; i++)
                                        {
-                                           int j = i;
-                                           column = AddWaterfallSection(channels, grid, column, j);
+                                           column = AddWaterfallSection(channels, grid, column, i);
                                        }
                                        break;
                                }

@@ -110,8 +110,7 @@ namespace CellularMeter.Engine.Charts.SupportUserControls
         {
             get
             {
-                var tmp = this._fillColor;
-                return tmp;
+                return this._fillColor;
             }
             set
             {
