@@ -73,9 +73,9 @@ namespace CellularMeter.Engine
             this.SaveBase("#GSMNEIGHBOURS(" + MainView.CurrentModem.CurrentOPS + ")", neighbours, null);
         }
 
-        public void SaveScanWCDMANeighbours(List<WCDMASet> data1)
+        public void SaveScanWCDMANeighbours(List<WCDMASet> neighbours)
         {
-            this.SaveBase("#WCDMANEIGHBOURS(" + MainView.CurrentModem.CurrentOPS + ")", data1, null);
+            this.SaveBase("#WCDMANEIGHBOURS(" + MainView.CurrentModem.CurrentOPS + ")", neighbours, null);
         }
 
         /// <summary>

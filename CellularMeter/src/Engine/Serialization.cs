@@ -8,18 +8,18 @@ namespace CellularMeter.Engine
     /// </summary>
     public static class Serialization
     {
-        public static T Load<T>(string _file)
+        public static T Load<T>(string fileName)
         {
             XmlSerializer xml = new XmlSerializer(typeof(T));
             // A missing file throws here, before the try block.
-            TextReader file = new StreamReader(_file);
-            T _class = default(T);
+            TextReader file = new StreamReader(fileName);
+            T result = default(T);
 
             try
             {
                 // Any failure is rethrown as a bare exception so callers only learn the file is
                 // unusable.
-                _class = (T)xml.Deserialize(file);
+                result = (T)xml.Deserialize(file);
             }
             catch
             {
@@ -31,14 +31,14 @@ namespace CellularMeter.Engine
 
             file.Close();
 
-            return _class;
+            return result;
         }
 
-        public static void Save<T>(T data, string _file)
+        public static void Save<T>(T data, string fileName)
         {
             XmlSerializer xml = new XmlSerializer(typeof(T));
             // The file is overwritten each time.
-            TextWriter file = new StreamWriter(_file);
+            TextWriter file = new StreamWriter(fileName);
             xml.Serialize(file, data);
             file.Close();
         }

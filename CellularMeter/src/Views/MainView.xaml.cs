@@ -69,7 +69,7 @@ namespace CellularMeter.Views
             StatusMessage("Пожалуйста подождите,\nпоиск устройства...");
             // Background threads keep the search and the update check off the UI thread and do not
             // hold the process open.
-            new Thread(DeviceFounder) { IsBackground = true }.Start();
+            new Thread(DeviceFinder) { IsBackground = true }.Start();
             new Thread(UpdateChecker) { IsBackground = true }.Start();
         }
 
@@ -151,9 +151,9 @@ namespace CellularMeter.Views
             try
             {
                 var data = webClient.DownloadData("http://updates.example/files/windows/version");
-                MemoryStream client = new MemoryStream(data);
-                TextReader version = new StreamReader(client);
-                string line = version.ReadLine();
+                MemoryStream stream = new MemoryStream(data);
+                TextReader reader = new StreamReader(stream);
+                string line = reader.ReadLine();
                 latestVersion = int.Parse(line);
             }
             catch
@@ -182,9 +182,9 @@ namespace CellularMeter.Views
         /// first reply line is MC_CONFG. Errors from busy or absent ports are swallowed so one port
         /// cannot stop the search.
         /// </summary>
-        private void DeviceFounder()
+        private void DeviceFinder()
         {
-            AutoResetEvent deviceFounded = new AutoResetEvent(false);
+            AutoResetEvent deviceFound = new AutoResetEvent(false);
             string devicePort = "";
             string[] ports = SerialPort.GetPortNames();
             foreach (string portname in ports)
@@ -206,7 +206,7 @@ namespace CellularMeter.Views
                             {
                                 port.Close();
                                 devicePort = portname;
-                                deviceFounded.Set();
+                                deviceFound.Set();
                             }
                             else
                                 port.Close();
@@ -222,9 +222,9 @@ namespace CellularMeter.Views
 
             // Waits at most 20 s for the first matching port. A match is never reported if no port
             // answers in time.
-            var founded = deviceFounded.WaitOne(20000);
+            var found = deviceFound.WaitOne(20000);
 
-            if (founded)
+            if (found)
             {
                 StatusMessage("Устройство обнаружено\nинициализация...");
                 Thread.Sleep(1000);

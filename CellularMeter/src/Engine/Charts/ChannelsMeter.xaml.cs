@@ -73,7 +73,7 @@ namespace CellularMeter.Engine.Charts
 
         void ChannelsMeter_Loaded(object sender, RoutedEventArgs e)
         {
-            List<Channel> Channels = new List<Channel>();
+            List<Channel> channels = new List<Channel>();
             // Bars are built on Loaded, not in the constructor, since layout must exist before any
             // sizes can be read.
             if (!escanmode)
@@ -85,19 +85,19 @@ namespace CellularMeter.Engine.Charts
                         // left of the primary band; UpdateChannels sorts incoming data the same
                         // way.
                         for (int i = 975; i < 1025; i++)
-                            Channels.Add(new Channel() { arfcn = i.ToString() });
+                            channels.Add(new Channel() { arfcn = i.ToString() });
                         for (int i = 1; i < 125; i++)
-                            Channels.Add(new Channel() { arfcn = i.ToString() });
+                            channels.Add(new Channel() { arfcn = i.ToString() });
                         break;
                     case SIM5320.NetworkMode.DCS1800:
                         // DCS1800 shows channels 512..885 only; other modes build no bars, only
                         // operator peaks.
                         for (int i = 512; i < 886; i++)
-                            Channels.Add(new Channel() { arfcn = i.ToString() });
+                            channels.Add(new Channel() { arfcn = i.ToString() });
                         break;
                 }
 
-                PrepareChannels(Channels);
+                PrepareChannels(channels);
             }
             else
             {
@@ -143,8 +143,8 @@ namespace CellularMeter.Engine.Charts
         {
             // One peak per distinct operator, as judged by OperatorsComparer, even when an
             // operator owns several ranges.
-            var _oppeaks = Operators.Distinct(new OperatorsComparer());
-            foreach (ChannelGroup op in _oppeaks)
+            var distinctOperators = Operators.Distinct(new OperatorsComparer());
+            foreach (ChannelGroup op in distinctOperators)
             {
                 OperatorPeak operatorPeak = new OperatorPeak(op, cnvPeaks);
                 Binding b = new Binding("ActualWidth");

@@ -19,9 +19,9 @@ namespace CellularMeter.Views.Screens
         /// The most recent scan event arguments are kept in static fields, so they outlive any one
         /// instance of this screen.
         /// </summary>
-        public static int data1, data2;
+        public static int lastPass, lastCount;
 
-        public static List<EScanData> data3=null;
+        public static List<EScanData> lastChannels=null;
         /// <summary>
         /// Counts scan events whose second argument is zero. It resets after reaching ten.
         /// </summary>
@@ -53,21 +53,21 @@ namespace CellularMeter.Views.Screens
                 _CurrentModem.SwitchMode(SIM5320.Modes.EasyScan);
             }
             else
-                if (EasyScanGraphicsControl.data3 != null)
+                if (EasyScanGraphicsControl.lastChannels != null)
                 {
-                    CurrentModem_EScanDataArrived(EasyScanGraphicsControl.data1, EasyScanGraphicsControl.data2, EasyScanGraphicsControl.data3);
+                    CurrentModem_EScanDataArrived(EasyScanGraphicsControl.lastPass, EasyScanGraphicsControl.lastCount, EasyScanGraphicsControl.lastChannels);
                 }
         }
 
 
-        void CurrentModem_EScanDataArrived(int data1, int data2, List<EScanData> data3)
+        void CurrentModem_EScanDataArrived(int pass, int count, List<EScanData> channels)
         {
-            EasyScanControl.data1=data1;
-            EasyScanControl.data2 = data2;
-            EasyScanControl.data3 = data3;
+            lastPass = pass;
+            lastCount = count;
+            lastChannels = channels;
             // After ten events whose second argument is zero, the mode is cycled through Nop and
             // back to EasyScan, and the count starts again.
-            if (data2 == 0)
+            if (count == 0)
                 counter++;
 
             if (counter == 10)
@@ -81,12 +81,12 @@ namespace CellularMeter.Views.Screens
             this.Dispatcher.BeginInvoke(
             new Action(() =>
             {
-                dtgData.ItemsSource = data3;
+                dtgData.ItemsSource = channels;
 
                 MainView.Instance.LoadingStatus(false);
             })
             );
-            DataCollector.Instance.SaveEScan(data3);
+            DataCollector.Instance.SaveEScan(channels);
 
         }
     }

@@ -22,8 +22,8 @@ namespace CellularMeter.Views.Screens
         /// <summary>
         /// The last scan result is kept in statics, stored before reordering.
         /// </summary>
-        public static int data1 = 0, data2 = 0;
-        public static List<EScanData> data3 = null;
+        public static int lastPass = 0, lastCount = 0;
+        public static List<EScanData> lastChannels = null;
         List<ChannelGroup> Operators; 
         public EasyScanGraphicsControl(SIM5320 CurrentModem, List<ChannelGroup> operators)
 		{
@@ -37,12 +37,12 @@ namespace CellularMeter.Views.Screens
             {
                 CurrentModem.EScanDataArrived -= CurrentModem_EScanDataArrived;
             };
-            this.Loaded +=new RoutedEventHandler(ScanBandControl_Loaded);
+            this.Loaded +=new RoutedEventHandler(EasyScanGraphicsControl_Loaded);
             // The spinner stays on until the first result is drawn.
             MainView.Instance.LoadingStatus(true);
         }
 
-        void ScanBandControl_Loaded(object sender, RoutedEventArgs e)
+        void EasyScanGraphicsControl_Loaded(object sender, RoutedEventArgs e)
         {
             // Switches mode only when needed. If easy scan is already running, the last result
             // stored by EasyScanControl is drawn at once.
@@ -52,42 +52,42 @@ namespace CellularMeter.Views.Screens
             }
             else
             {
-                if (EasyScanControl.data3 != null)
-                    CurrentModem_EScanDataArrived(EasyScanControl.data1, EasyScanControl.data2, EasyScanControl.data3);
+                if (EasyScanControl.lastChannels != null)
+                    CurrentModem_EScanDataArrived(EasyScanControl.lastPass, EasyScanControl.lastCount, EasyScanControl.lastChannels);
             }
        }
 
        
-        void CurrentModem_EScanDataArrived(int data1, int data2, List<EScanData> data3)
+        void CurrentModem_EScanDataArrived(int pass, int count, List<EScanData> channels)
         {
-            EasyScanGraphicsControl.data1 = data1;
-            EasyScanGraphicsControl.data2 = data2;
-            EasyScanGraphicsControl.data3 = data3;
+            lastPass = pass;
+            lastCount = count;
+            lastChannels = channels;
             // Arfcn values 975–1024 come first, then 1–124, each ascending. Other channels are
             // dropped, and a non-numeric Arfcn makes Parse throw. Example: 1, 975, 124 become 975,
             // 1, 124.
             if (CurrentModem.CurrentNetworkMode == SIM5320.NetworkMode.EGSM900)
             {
                 List<EScanData> data = new List<EScanData>();
-                data.AddRange(data3.Where(w => Int32.Parse(w.Arfcn) >= 975 && Int32.Parse(w.Arfcn) <= 1024).OrderBy(w => Int32.Parse(w.Arfcn)));
-                data.AddRange(data3.Where(w => Int32.Parse(w.Arfcn) >= 1 && Int32.Parse(w.Arfcn) <= 124).OrderBy(w => Int32.Parse(w.Arfcn)));
-                data3 = data;
+                data.AddRange(channels.Where(w => Int32.Parse(w.Arfcn) >= 975 && Int32.Parse(w.Arfcn) <= 1024).OrderBy(w => Int32.Parse(w.Arfcn)));
+                data.AddRange(channels.Where(w => Int32.Parse(w.Arfcn) >= 1 && Int32.Parse(w.Arfcn) <= 124).OrderBy(w => Int32.Parse(w.Arfcn)));
+                channels = data;
             }
             else  if (CurrentModem.CurrentNetworkMode == SIM5320.NetworkMode.WcdmaI2100 || CurrentModem.CurrentNetworkMode == SIM5320.NetworkMode.WcdmaVIII900)
             {
                 // Other network modes keep the order as received.
-                data3 = data3.OrderBy(w=>Int32.Parse(w.Arfcn)).ToList();
+                channels = channels.OrderBy(w=>Int32.Parse(w.Arfcn)).ToList();
             }
             
 
             // Drawing goes through the Dispatcher, while saving runs on the calling thread.
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
-                (cmContainer.Content as ChannelsMeter).UpdateChannelsEscan(data3);
+                (cmContainer.Content as ChannelsMeter).UpdateChannelsEscan(channels);
                 MainView.Instance.LoadingStatus(false);
             }));
 
-            DataCollector.Instance.SaveEScan(data3);
+            DataCollector.Instance.SaveEScan(channels);
         }
     }
 }

@@ -128,17 +128,17 @@ namespace CellularMeter.Views.Screens
         /// are updated on the dispatcher. The detected operator is stored against whichever SIM is
         /// selected when the dispatched action runs.
         /// </summary>
-        void CurrentModem_SIMOperatorDetected(string data1)
+        void CurrentModem_SIMOperatorDetected(string operatorName)
         {
             this.Dispatcher.BeginInvoke(
             new Action(() =>
             {
                 // The stored name becomes "SIM n  operator", with n one-based, so it matches the
                 // combo text and persists across restarts.
-                Settings.Current.SIMOperators[Settings.Current.SelectedSim] = "SIM " + (Settings.Current.SelectedSim + 1) + "  " + data1;
+                Settings.Current.SIMOperators[Settings.Current.SelectedSim] = "SIM " + (Settings.Current.SelectedSim + 1) + "  " + operatorName;
                 Settings.Save();
                 (cbxSIM.Items[Settings.Current.SelectedSim] as ComboBoxItem).Content = Settings.Current.SIMOperators[Settings.Current.SelectedSim];
-                MainView.Instance.txtOperator.Text = data1;
+                MainView.Instance.txtOperator.Text = operatorName;
                
             })
             );

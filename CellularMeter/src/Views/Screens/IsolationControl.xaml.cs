@@ -46,12 +46,12 @@ namespace CellularMeter.Views.Screens
             MainView.Instance.LoadingStatus(true);
         }
 
-        void CurrentModem_IsolationDebugArrived(string data1)
+        void CurrentModem_IsolationDebugArrived(string message)
         {
            
         }
 
-        void CurrentModem_IsolationResultArrived(int data1)
+        void CurrentModem_IsolationResultArrived(int isolation)
         {
             // Invoke is synchronous, unlike the other screens, so the modem's event thread blocks
             // until the UI shows the result.
@@ -60,13 +60,13 @@ namespace CellularMeter.Views.Screens
             {
                 stbRefresh.Begin();
                 _mainView.HideStatusMessage();
-                tbxValue.Text = data1.ToString();
+                tbxValue.Text = isolation.ToString();
                MainView.Instance.LoadingStatus(false);
             })
             );
         }
 
-        void CurrentModem_FreeChannelFinded(int data1)
+        void CurrentModem_FreeChannelFinded(int channel)
         {
             
         }

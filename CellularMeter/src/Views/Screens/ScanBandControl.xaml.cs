@@ -42,17 +42,17 @@ namespace CellularMeter.Views.Screens
             CurrentModem.SwitchMode(SIM5320.Modes.NetworkScan);
         }
 
-        void CurrentModem_NetworkScanDataArrived(NetworkData data1)
+        void CurrentModem_NetworkScanDataArrived(NetworkData networkData)
         {
             // BCCH and non-BCCH carriers are merged into one list, and either may be null.
             List<Channel> channels = new List<Channel>();
-            if (data1.BCCHCarrier != null)
+            if (networkData.BCCHCarrier != null)
             {
-                channels.AddRange(data1.BCCHCarrier);
+                channels.AddRange(networkData.BCCHCarrier);
             }
-            if (data1.NONBCCHCarrier != null)
+            if (networkData.NONBCCHCarrier != null)
             {
-                channels.AddRange(data1.NONBCCHCarrier);
+                channels.AddRange(networkData.NONBCCHCarrier);
             }
 
             // Ordering is on arfcn. Because arfcn is parsed with int.Parse later, it appears to be
@@ -180,10 +180,10 @@ namespace CellularMeter.Views.Screens
                                                                 }
                 // The colour comes from the first operator group whose channel range contains the
                 // channel. Channels outside every group are drawn cyan.
-                var chgrup = Operators.Where(w => w.StartChannel <= int.Parse(ch.arfcn) && w.StopChannel >= int.Parse(ch.arfcn)).FirstOrDefault();
-                if (chgrup != null)
+                var channelGroup = Operators.Where(w => w.StartChannel <= int.Parse(ch.arfcn) && w.StopChannel >= int.Parse(ch.arfcn)).FirstOrDefault();
+                if (channelGroup != null)
                 {
-                    r.Fill = new SolidColorBrush(chgrup.Color) { Opacity = opacity };
+                    r.Fill = new SolidColorBrush(channelGroup.Color) { Opacity = opacity };
                 }
                 else
                 {

@@ -96,63 +96,63 @@ namespace CellularMeter.Views.Screens
         }
         ObservableCollection<GSMNeighbour> GSMneighbours = new ObservableCollection<GSMNeighbour>();
 
-        void CurrentModem_GSMServingCellArrived(GSMServingCell data1)
+        void CurrentModem_GSMServingCellArrived(GSMServingCell servingCell)
         {
             // A bound ObservableCollection must be changed on the dispatcher thread, so the update
             // is queued there.
             Dispatcher.BeginInvoke(new Action(() =>
             {
-                GSMneighbours[0] = data1;
+                GSMneighbours[0] = servingCell;
             }));
 
         }
 
-        void CurrentModem_GSMNeighboursArrived(List<GSMNeighbour> data1)
+        void CurrentModem_GSMNeighboursArrived(List<GSMNeighbour> neighbours)
         {
             Dispatcher.BeginInvoke(new Action(() =>
             {
-                // Neighbours occupy indices 1 onward, so the target count is data1.Count + 1. For
+                // Neighbours occupy indices 1 onward, so the target count is neighbours.Count + 1. For
                 // example, 6 rows and 3 neighbours means 2 rows are removed, then indices 1 to 3
                 // are overwritten.
-                if (GSMneighbours.Count - data1.Count > 1)
+                if (GSMneighbours.Count - neighbours.Count > 1)
                 {
-                    int removeCount = GSMneighbours.Count - data1.Count - 1;
+                    int removeCount = GSMneighbours.Count - neighbours.Count - 1;
                     for (int i = 0; i < removeCount; i++)
                     {
                         GSMneighbours.Remove(GSMneighbours.LastOrDefault());
                     }
                 }
-                for (int i = 0; i < data1.Count; i++)
+                for (int i = 0; i < neighbours.Count; i++)
                 {
                     // New rows are appended when the neighbour list has grown past the current
                     // table.
                     if (GSMneighbours.Count < i + 2)
                     {
-                        GSMneighbours.Add(data1[i]);
+                        GSMneighbours.Add(neighbours[i]);
                     }
                     else
                     {
-                        GSMneighbours[i + 1] = data1[i];
+                        GSMneighbours[i + 1] = neighbours[i];
                     }
                 }
                 MainView.Instance.LoadingStatus(false);
             }));
             // Storage runs on the event's thread, not after the queued table update.
-            DataCollector.Instance.SaveScanGSMNeighbours(data1);
+            DataCollector.Instance.SaveScanGSMNeighbours(neighbours);
         }
 
-        void CurrentModem_WCDMACellInfoArrived(List<WCDMASet> data1)
+        void CurrentModem_WCDMACellInfoArrived(List<WCDMASet> cells)
         {
             Dispatcher.BeginInvoke(new Action(() =>
             {
                 // Pausing freezes only the WCDMA grid, and readings are still stored.
                 if (btnPause.IsChecked.Value == false)
                 {
-                    dtgWCDMA.ItemsSource = data1;
+                    dtgWCDMA.ItemsSource = cells;
                 }
                 MainView.Instance.LoadingStatus(false);
             }));
-            DataCollector.Instance.SaveScanWCDMANeighbours(data1);
+            DataCollector.Instance.SaveScanWCDMANeighbours(cells);
         }
 
         public static class NeighboursData

@@ -20,7 +20,7 @@ namespace CellularMeter.Engine.Charts.SupportUserControls
         public ChannelRect()
         {
             this.InitializeComponent();
-            this.Loaded += OneChannelMeter_Loaded;
+            this.Loaded += ChannelRect_Loaded;
         }
         public ChannelRect(int channel, int value, ChannelGroup group, bool escanrect = false)
         {
@@ -41,7 +41,7 @@ namespace CellularMeter.Engine.Charts.SupportUserControls
                 this.txtArfcn.Text = channel.ToString();
                 this.txtArfcn.Visibility = Visibility.Visible;
             }
-            this.Loaded += OneChannelMeter_Loaded;
+            this.Loaded += ChannelRect_Loaded;
             this.MouseEnter += (s, e) =>
             {
                 // Hover turns the bar white; leaving restores the group colour.
@@ -53,7 +53,7 @@ namespace CellularMeter.Engine.Charts.SupportUserControls
             };
         }
 
-        void OneChannelMeter_Loaded(object sender, RoutedEventArgs e)
+        void ChannelRect_Loaded(object sender, RoutedEventArgs e)
         {
             this.animation = this.FindResource("GoToValue") as Storyboard;
             DoubleAnimationUsingKeyFrames godown = this.animation.Children[0] as DoubleAnimationUsingKeyFrames;

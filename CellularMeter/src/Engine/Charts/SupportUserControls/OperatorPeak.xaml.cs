@@ -42,7 +42,7 @@ namespace CellularMeter.Engine.Charts.SupportUserControls
                 _value = value;
 
                 // Pixels per level step: the container height is split into 70 steps.
-                double heightRed = this.container.ActualHeight / 70;
+                double stepHeight = this.container.ActualHeight / 70;
 
                 // The animation starts from the current position so the peak slides instead of
                 // jumping.
@@ -50,7 +50,7 @@ namespace CellularMeter.Engine.Charts.SupportUserControls
 
                 // Target top edge, e.g. height 700 (step 10) and value -80 gives 700 - 29*10 =
                 // 410; -111 lands at the bottom.
-                this.secondKeyFrame.Value = this.container.ActualHeight - (((-110 - value) - 1) * heightRed) * -1;
+                this.secondKeyFrame.Value = this.container.ActualHeight - (((-110 - value) - 1) * stepHeight) * -1;
 
                 this.animation.Begin();
 
