@@ -88,7 +88,7 @@ namespace CellularMeter.Views
         /// </summary>
         public void Minimize()
         {
-            CellMeterWindow.SendMessage(this.m_hWnd, CellMeterWindow.WM_SYSCOMMAND, new IntPtr(CellMeterWindow.SC_MINIMIZE), IntPtr.Zero);
+            SendMessage(this.m_hWnd, WM_SYSCOMMAND, new IntPtr(SC_MINIMIZE), IntPtr.Zero);
         }
 
         private IntPtr m_hWnd;
